@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LyricsAnimation : MonoBehaviour
+{
+    [SerializeField] private MainMenu mainMenu;
+     
+    private void Lyrics()
+    {
+        mainMenu.SetLyricsOnScreen();
+    }
+}

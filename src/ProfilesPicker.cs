@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ProfilesPicker : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}
