@@ -4,6 +4,7 @@ using UnityEngine;
 using LeotiaSDK;
 using Rensavel.GestorDeArchivos;
 using System.Linq;
+using static SongButton;
 
 [System.Serializable]
 public struct SongData
@@ -271,7 +272,7 @@ public class Jukebox : MonoBehaviour
         if (generatedButtons[index - 1].CurrentState == SongState.Loaded)
         {
             // y la siguiente no, cargame A MI esta caratula que estoy viendo
-            if (generatedButtons[index + 1].CurrentState == SongState.NotLoaded) return true;
+            if (generatedButtons[index + 1].CurrentState == SongState.Idle) return true;
         }
         return false;
     }

@@ -12,22 +12,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.Video;
 
-[Serializable]
-public class CustomBackground
-{
-    public float gradientOpacity;
-
-    public float backgroundOpacity;
-    public string backgroundTintColor;
-
-    public float overlayOpacity;
-    public string overlayTintColor;
-
-    public string lyricsColor;
-    public string metadataColor;
-    public int overlayIndex;
-}
-
 public class MainMenu : MonoBehaviour
 {
     public static string songsFolder { get; private set; }

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LocalizedString
+{
+    public string englishText;
+    public string spanishText;
+}

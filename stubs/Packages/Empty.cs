@@ -1,0 +1,15 @@
+// Stand-ins for the LeotiaSDK and Rensavel.GestorDeArchivos namespaces: AlbumLink.cs names them and calls
+// nothing from them, so each holds one empty type only so that the namespace exists.
+namespace LeotiaSDK
+{
+    public static class LeotiaSDKStandIn
+    {
+    }
+}
+
+namespace Rensavel.GestorDeArchivos
+{
+    public static class GestorDeArchivosStandIn
+    {
+    }
+}
