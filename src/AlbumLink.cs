@@ -246,7 +246,7 @@ public class Jukebox : MonoBehaviour
         }
         else
         {
-            availableSongs[index].vocalsLyrics = new LyricsHolder();
+            availableSongs[index].lyrics = new LyricsHolder();
         }
 
         if (System.IO.File.Exists(availableSongs[index].mainPath + "/vocals lyrics.json"))
@@ -338,6 +338,8 @@ public class Jukebox : MonoBehaviour
 
         for (int i = 0; i < songsFolders.Length; i++)
         {
+            if (songsToSkipFromLoad.Contains(new System.IO.DirectoryInfo(songsFolders[i]).Name)) continue;
+
             Song s = new Song();
             s.mainPath = songsFolders[i];
             availableSongs.Add(s);
@@ -352,8 +354,19 @@ public class Jukebox : MonoBehaviour
                 errorMessage = "No es posible leer el archivo 'data.json'";
             }
 
+            if (!canIterateSongs)
+            {
+                corruptSongPath = s.mainPath;
+                currentSongInLoadFolderName = new System.IO.DirectoryInfo(s.mainPath).Name;
+                foreach (SongButton sb in generatedButtons) sb.gameObject.SetActive(false);
+                OpenErrorMessageAtSongRefresh(errorMessage);
+                yield return new WaitUntil(() => canIterateSongs);
+                RefreshAvailableSongs();
+                yield break;
+            }
+
             SongButton tmpButton = Instantiate(songButtonTemplate, songsListDisplay).GetComponent<SongButton>();
-            tmpButton.SetData(i);
+            tmpButton.SetData(availableSongs.Count - 1);
             generatedButtons.Add(tmpButton);
             speechRecognition.AddWordToList(s.data.artistName);
             speechRecognition.AddWordToList(s.data.voiceCommandName);
@@ -503,7 +516,7 @@ public class Jukebox : MonoBehaviour
             }
             else
             {
-                tmpSong.vocalsLyrics = new LyricsHolder();
+                tmpSong.lyrics = new LyricsHolder();
             }
             
             if (System.IO.File.Exists(path + "/vocals lyrics.json"))

@@ -25,7 +25,7 @@ public static class IListExtensions
     }
     public static bool IsInsideArrayBounds<T>(this IList<T> array, int valueToCheck) 
     {
-        if (valueToCheck > -1 && array.Count > 0)
+        if (valueToCheck > -1 && valueToCheck < array.Count)
         {
             return true;
         }
