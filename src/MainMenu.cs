@@ -394,7 +394,7 @@ public class MainMenu : MonoBehaviour
                 }
             }
         }
-        else
+        else if (currentSongLyrics.lyrics.IsInsideArrayBounds(currentLyric))
         {
             currentLyricsDisplay.text = currentSongLyrics.lyrics[currentLyric].lyric.Replace("(", "<alpha=#99>(").Replace(")", ")<alpha=#FF>");
 

@@ -1,0 +1,298 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class DesktopTests : EngineTest
+{
+    private const string TwoLines = "{\"lyrics\":[{\"lyric\":\"Uno\",\"showAt\":0.5,\"hideAt\":1.2},{\"lyric\":\"Dos (eco)\",\"showAt\":1.2,\"hideAt\":1.9}]}";
+
+    private static SongButton[] Buttons() => Object.FindObjectsOfType<SongButton>();
+
+    private static string[] Names(SongButton[] buttons) => buttons.Select(b => Get<TMP_Text>(b, "songNameDisplay").text).OrderBy(n => n).ToArray();
+
+    private static MainMenu Sing(string command = "Cantar con Artista", int seconds = 3)
+    {
+        MakeSong("Ana", "Luna", Color.white, seconds, TwoLines);
+        MainMenu menu = Desktop();
+        menu.StartGame();
+        Type(command);
+        Until(() => Get<bool>(menu, "singing"));
+        return menu;
+    }
+
+    [Fact]
+    public void TheSplashTimesOutIntoTheKaraokeThroughATransition()
+    {
+        StandIn.LoadScene("Splash");
+        Step(20);
+        Assert.Equal(1 / 3f, Find<Image>("Progress").fillAmount, 2);
+        Step(100);
+        string printed = Printed();
+        int at = 0;
+        foreach (string line in new[] { "Transition: plays Appear", "Screen Transitions: plays once Screen Transition\n", "Screen Transitions: plays once Finger Snap",
+            "Version: \"v1.0\"", "Transition: plays Disappear", "Screen Transitions: plays once Screen Transition - Open", "Transition: hidden" })
+        {
+            at = printed.IndexOf(line, at);
+            Assert.True(at >= 0, line);
+        }
+        Assert.Equal(1, printed.Split("plays Appear").Length - 1);
+        Assert.Empty(Object.FindObjectsOfType<TimeoutEvent>(true));
+        Assert.Equal("Karaoke", MainMenu.current.gameObject.scene.name);
+    }
+
+    [Fact]
+    public void TheFirstStartAsksForTheSongsFolderAndLaterStartsReuseIt()
+    {
+        StandIn.LoadScene("Karaoke");
+        StandIn.TypeLine(SongsFolder);
+        Step(2);
+        Assert.Contains("Selecciona un lugar para guardar y cargar canciones:", Printed());
+        Assert.True(File.Exists(ProfilesManager.profilesSaveDataPath));
+
+        StandIn.Reset();
+        SetStatic(typeof(JSONPlayerPrefs), "preferences", null);
+        Scenes.Register();
+        StandIn.LoadScene("Karaoke");
+        Step(2);
+        Assert.DoesNotContain("Selecciona", Printed());
+        Assert.Equal(SongsFolder, MainMenu.songsFolder);
+    }
+
+    [Fact]
+    public void TheDesktopListsTheSongsSelectsThemAndSingsTheLyricsOnTime()
+    {
+        MakeSong("Ana", "Luna", Color.white, 2, TwoLines);
+        MakeSong("Beto", "Sol", Color.white, 3, TwoLines);
+        MainMenu menu = Desktop();
+        SongButton[] buttons = Buttons();
+        Assert.Equal("2 canciones", Text("Songs Count"));
+        Assert.Equal(new[] { "Luna", "Sol" }, Names(buttons));
+        Assert.All(buttons, b => Assert.Equal(SongButton.SongState.Loaded, b.CurrentState));
+        Assert.Contains("Sol de Beto", Jukebox.current.speechRecognition.keywords);
+        string background = Jukebox.currentFullyLoadedSong.data.songName;
+        Assert.Contains("Music: plays song", Printed());
+
+        menu.StartGame();
+        Assert.Equal(background, Text("Info Song Name"));
+        string other = background == "Luna" ? "Sol" : "Luna";
+        Type(other);
+        Until(() => Text("Info Song Name") == other);
+        Assert.Equal("BPM: 98", Text("Info BPM"));
+        Assert.Equal((other == "Sol" ? "Beto" : "Ana") + ", Coro", Text("Info Artists"));
+        Assert.Equal(Jukebox.current.GetSongIndexByName(other) == 0 ? 1 : 0, Find<ScrollRect>("Songs Scroll").verticalNormalizedPosition);
+        SongButton hidden = buttons.First(b => b.CurrentSong != Jukebox.current.currentSelectedSong);
+        Get<RawImage>(hidden, "coverDisplay").rectTransform.position = new Vector3(-5000, 0);
+        Step(25);
+        Assert.NotNull(Get<RawImage>(buttons.Single(b => b != hidden), "coverDisplay").texture);
+        Assert.Null(Get<RawImage>(hidden, "coverDisplay").texture);
+
+        Type("Cantar con Artista");
+        Until(() => Text("Current Lyric") == "Uno");
+        Assert.InRange(menu.GetCurrentSongTime(), 0.75f, 0.85f);
+        Until(() => Text("Current Lyric") == "Dos <alpha=#99>(eco)<alpha=#FF>");
+        Assert.InRange(menu.GetCurrentSongTime(), 1.45f, 1.55f);
+        Printed();
+        Type("Escape");
+        UntilPrinted("Playback Menu: trigger FromRight");
+        UntilPrinted("Recording Playback: plays");
+        Type("Descartar Grabación");
+        UntilPrinted("Songs Menu: trigger FromRight");
+    }
+
+    private string StartWithABrokenSong()
+    {
+        MakeSong("Ana", "Luna", Color.white);
+        MakeSong("Beto", "Sol", Color.white);
+        string broken = Directory.CreateDirectory(Path.Combine(SongsFolder, "Zeta - Rota")).FullName;
+        File.WriteAllText(broken + "/data.json", "{ roto");
+        JSONPlayerPrefs.SetString("SongsFolder", SongsFolder);
+        StandIn.LoadScene("Karaoke");
+        Until(() => Shown("Corrupt Song Window"));
+        Assert.Equal("Zeta - Rota", Text("Corrupt Song Name"));
+        Assert.Equal("No es posible leer el archivo 'data.json'", Text("Corrupt Song Error"));
+        Step(10);
+        Assert.False(Jukebox.isReady);
+        return broken;
+    }
+
+    private static void AssertTwoSongsLoad()
+    {
+        Until(() => Jukebox.currentFullyLoadedSong != null);
+        Assert.False(Shown("Corrupt Song Window"));
+        Assert.Equal("2 canciones", Text("Songs Count"));
+        Assert.All(Buttons(), b => Assert.Equal(Get<TMP_Text>(b, "songNameDisplay").text, Jukebox.current.availableSongs[b.CurrentSong].data.songName));
+    }
+
+    [Fact]
+    public void SkippingACorruptSongLetsTheOthersLoad()
+    {
+        StartWithABrokenSong();
+        Jukebox.current.SkipCorruptSong();
+        AssertTwoSongsLoad();
+    }
+
+    [Fact]
+    public void ReloadingACorruptSongReopensTheDialogAndDeletingItRemovesItsFolder()
+    {
+        string broken = StartWithABrokenSong();
+        Jukebox.current.ReloadCorruptSong();
+        Step(3);
+        Assert.True(Shown("Corrupt Song Window"));
+        Jukebox.current.DeleteCorruptSongFolder();
+        Assert.False(Directory.Exists(broken));
+        Assert.Contains("Toast Text: \"Canción ELIMINADA\"", Printed());
+        AssertTwoSongsLoad();
+    }
+
+    [Fact]
+    public void ASongWithoutLyricsIsSungWithEmptyLyrics()
+    {
+        MakeSong("Ana", "Luna", Color.white);
+        MainMenu menu = Desktop();
+        menu.StartGame();
+        menu.StartKaraoke(false);
+        Until(() => Get<bool>(menu, "singing"));
+        Step(20);
+        Assert.Empty(Jukebox.currentFullyLoadedSong.lyrics.lyrics);
+        Assert.Equal("", Text("Current Lyric"));
+        string printed = Printed();
+        Assert.Contains("Music: plays instrumental", printed);
+        Assert.DoesNotContain("Exception", printed);
+    }
+
+    [Fact]
+    public void SearchFiltersTheButtonsBySongOrArtistAndTheVoiceSelectsTheBar()
+    {
+        MakeSong("Ana", "Luna", Color.white);
+        MakeSong("Beto", "Sol", Color.white);
+        Desktop().StartGame();
+        Type("Search Bar=lu");
+        Assert.Equal(new[] { "Luna" }, Names(Buttons()));
+        Type("Search Bar=BETO");
+        Assert.Equal(new[] { "Sol" }, Names(Buttons()));
+        Type("Search Bar=");
+        Assert.Equal(2, Buttons().Length);
+        Type("Buscar Canción");
+        Assert.Equal("Search Bar", EventSystem.current.currentSelectedGameObject.name);
+        Assert.Contains("Search Bar: typing", Printed());
+    }
+
+    [Fact]
+    public void VoiceCommandsSelectSongsOnceStartedAndRefuseSoloWithoutInstrumental()
+    {
+        MakeSong("Ana", "Luna", Color.white, 2, null, false);
+        MakeSong("Beto", "Sol", Color.white);
+        MainMenu menu = Desktop();
+        Type("Aleatorio");
+        Assert.DoesNotContain("selected", Printed());
+        menu.StartGame();
+        string background = Text("Info Song Name");
+        Type("Aleatorio");
+        Until(() => Text("Info Song Name") != background);
+        Type("Ana");
+        Until(() => Text("Info Song Name") == "Luna");
+        Printed();
+        Type("Cantar Solo");
+        Assert.Contains("Toast Text: \"No hay versión instrumental.\"", Printed());
+        Step(60);
+        Assert.False(Get<bool>(menu, "singing"));
+    }
+
+    [Fact]
+    public void PausingFreezesTheKaraokeUntilContinuar()
+    {
+        MainMenu menu = Sing();
+        menu.PauseKaraoke();
+        float time = menu.GetCurrentSongTime();
+        Step(10);
+        Assert.Equal(0, Time.timeScale);
+        Assert.True(Shown("Pause"));
+        Assert.Equal(time, menu.GetCurrentSongTime());
+        Assert.Contains("Music: pauses", Printed());
+        Type("Continuar");
+        Step(5);
+        Assert.Equal(1, Time.timeScale);
+        Assert.False(Shown("Pause"));
+        Assert.True(menu.GetCurrentSongTime() > time);
+        Assert.Contains("Music: resumes", Printed());
+    }
+
+    [Fact]
+    public void AbandonarKaraokeFadesOutAndQuits()
+    {
+        MakeSong("Ana", "Luna", Color.white);
+        Desktop().StartGame();
+        Type("Abandonar Karaoke");
+        Assert.Contains("Songs Menu: trigger FadeOut", Printed());
+        Step(10);
+        Assert.InRange(AudioListener.volume, 0.3f, 0.7f);
+        UntilPrinted("Application.Quit");
+        Assert.Equal(0, AudioListener.volume);
+    }
+
+    [Fact]
+    public void LyricsSyncRecordsTheSpacePressesAndSavesThem()
+    {
+        Scenes.manualControl = true;
+        File.WriteAllText(Application.persistentDataPath + "/lyrics.json", "{\"lyrics\":[{\"lyric\":\"Uno\"},{\"lyric\":\"Dos\"}]}");
+        LyricsSync sync = null;
+        MainMenu menu = Sing();
+        sync = Object.FindObjectsOfType<LyricsSync>()[0];
+        sync._load();
+        Step(10);
+        Type("Space");
+        Step();
+        float first = menu.GetCurrentSongTime();
+        Step(10);
+        Assert.Equal("Uno", Text("Current Lyric"));
+        Type("Space");
+        Step();
+        float second = menu.GetCurrentSongTime();
+        sync._save();
+
+        LyricsHolder saved = JsonUtility.FromJson<LyricsHolder>(File.ReadAllText(Application.persistentDataPath + "/lyrics.json"));
+        Assert.Equal(first, saved.lyrics[0].showAt, 4);
+        Assert.Equal(second, saved.lyrics[0].hideAt, 4);
+        Assert.Equal(second, saved.lyrics[1].showAt, 4);
+    }
+
+    [Fact]
+    public void JukeboxLooksSongsUpAndReloadsLyrics()
+    {
+        MakeSong("Ana", "Luna", Color.white);
+        string folder = MakeSong("Beto", "Sol", Color.white, 2, TwoLines);
+        Desktop();
+        Jukebox jukebox = Jukebox.current;
+        int sol = jukebox.GetSongIndexByName("Sol");
+        Assert.Equal("Beto", jukebox.GetSongByName("Sol").data.artistName);
+        Assert.Null(jukebox.GetSongByName("Mar"));
+        Assert.Equal(sol, jukebox.GetSongIndexByName("Sol de Beto", "Beto y Ana"));
+        Assert.Equal(-1, jukebox.GetSongIndexByName("Sol", "Ana"));
+        Assert.Equal(sol, jukebox.GetSongIndexByBasicData(new SongBasicData { songName = "Sol", artistName = "Beto", albumName = "Álbum Sol" }));
+        Assert.Equal(-1, jukebox.GetSongIndexByBasicData(new SongBasicData { songName = "Sol", artistName = "Beto", albumName = "Otro" }));
+        Assert.Equal(sol, jukebox.GetSongIndexFromVoiceCommand("Sol de Beto"));
+        jukebox.ResetRandomSongs();
+        Assert.Equal(new[] { 0, 1 }, new[] { jukebox.GetRandomSongIndex(), jukebox.GetRandomSongIndex() }.OrderBy(i => i));
+        Assert.Contains(jukebox.GetRandomSong(), jukebox.availableSongs);
+        Assert.Equal("Beto, Coro", jukebox.availableSongs[sol].GetArtists());
+        Assert.Equal("Ana", new Song { data = new SongData("Luna", "", "", "Ana", 1, "", "", "", 1) }.GetArtists());
+
+        File.Delete(folder + "/lyrics.json");
+        jukebox.ReloadLyrics(sol);
+        Assert.Empty(jukebox.availableSongs[sol].lyrics.lyrics);
+        Assert.Empty(jukebox.availableSongs[sol].vocalsLyrics.lyrics);
+        File.WriteAllText(folder + "/vocals lyrics.json", TwoLines);
+        jukebox.ReloadLyrics(sol);
+        Assert.Equal(2, jukebox.availableSongs[sol].vocalsLyrics.lyrics.Count);
+
+        Song loaded = Jukebox.currentFullyLoadedSong;
+        loaded.Dispose();
+        Assert.True(loaded.cover);
+        Step();
+        Assert.False(loaded.cover);
+    }
+}
