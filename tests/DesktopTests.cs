@@ -53,9 +53,7 @@ public class DesktopTests : EngineTest
         Assert.Contains("Selecciona un lugar para guardar y cargar canciones:", Printed());
         Assert.True(File.Exists(ProfilesManager.profilesSaveDataPath));
 
-        StandIn.Reset();
-        SetStatic(typeof(JSONPlayerPrefs), "preferences", null);
-        Scenes.Register();
+        Restart();
         StandIn.LoadScene("Karaoke");
         Step(2);
         Assert.DoesNotContain("Selecciona", Printed());
