@@ -61,7 +61,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Engine.screen.WriteLine(message);
-        public static void LogWarning(object message) => Engine.screen.WriteLine("Warning: " + message);
         public static void LogError(object message) => Engine.screen.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Engine.screen.WriteLine("Exception: " + exception);
     }

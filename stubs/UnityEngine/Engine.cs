@@ -198,7 +198,7 @@ namespace UnityEngine
 
             foreach (MonoBehaviour b in Behaviours().Where(b => !b.started).ToList())
             {
-                if (!b.live || b.started) continue;
+                if (!b.live) continue;
                 b.started = true;
                 if (Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
             }
@@ -284,7 +284,12 @@ namespace UnityEngine
             Application.quitting = false;
             AudioListener.volume = 1;
             SceneManagement.SceneManager.activeName = null;
+            SceneManagement.SceneManager.Reset();
+            scenes.Clear();
+            EventSystems.EventSystem.current = null;
+            Input.pending = Input.pressed = KeyCode.None;
             Windows.Speech.PhraseRecognizer.running.Clear();
+            while (ConsoleDevice.lines.TryTake(out _)) { }
         }
     }
 

@@ -65,7 +65,7 @@ namespace UnityEngine
 
     public enum AudioType
     {
-        UNKNOWN, MPEG
+        MPEG
     }
 
     public class AudioClip : Object

@@ -55,15 +55,7 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object and clears time, input, scenes and the loop's queues.</summary>
-        public static void Reset()
-        {
-            Engine.Reset();
-            Engine.scenes.Clear();
-            SceneManagement.SceneManager.Reset();
-            EventSystems.EventSystem.current = null;
-            Input.pending = Input.pressed = KeyCode.None;
-            while (ConsoleDevice.lines.TryTake(out _)) { }
-        }
+        public static void Reset() => Engine.Reset();
     }
 
     internal static class ConsoleDevice
