@@ -63,9 +63,11 @@ public class DesktopTests : EngineTest
     [Fact]
     public void TheDesktopListsTheSongsSelectsThemAndSingsTheLyricsOnTime()
     {
-        MakeSong("Ana", "Luna", Color.white, 2, TwoLines);
-        MakeSong("Beto", "Sol", Color.white, 3, TwoLines);
+        MakeSong("Ana", "Luna", new Color(1, 0, 0), 2, TwoLines);
+        MakeSong("Beto", "Sol", new Color(0, 0, 1), 3, TwoLines);
         MainMenu menu = Desktop();
+        Step(25);
+        Assert.Equal(Jukebox.currentFullyLoadedSong.averageColor.r, Find<Image>("Info Gradient").color.r, 2);
         SongButton[] buttons = Buttons();
         Assert.Equal("2 canciones", Text("Songs Count"));
         Assert.Equal(new[] { "Luna", "Sol" }, Names(buttons));
@@ -99,6 +101,37 @@ public class DesktopTests : EngineTest
         UntilPrinted("Recording Playback: plays");
         Type("Descartar Grabación");
         UntilPrinted("Songs Menu: trigger FromRight");
+    }
+
+    [Fact]
+    public void CustomizationFileSetsTheKaraokesBackgroundOverlayAndColours()
+    {
+        string folder = MakeSong("Ana", "Luna", Color.white);
+        File.WriteAllText(folder + "/customization.cbg", "{\"backgroundOpacity\":0.8,\"overlayOpacity\":0.3,\"gradientOpacity\":0.6,\"overlayIndex\":2," +
+            "\"backgroundTintColor\":\"#FF0000\",\"overlayTintColor\":\"#00FF00\",\"lyricsColor\":\"#0000FF\",\"metadataColor\":\"#FFFF00\"}");
+        File.WriteAllText(folder + "/background.txt", "https://ejemplo.com/fondo.mp4");
+        MainMenu menu = Sing();
+        RawImage background = Find<RawImage>("Karaoke Background");
+        Image overlay = Find<Image>("Karaoke Overlay");
+        Assert.Equal("https://ejemplo.com/fondo.mp4", Find<UnityEngine.Video.VideoPlayer>("Background Video").url);
+        Assert.Equal("Background Video Texture", background.texture.name);
+        Assert.Equal(new Color(1, 0, 0, 0.8f), background.color);
+        Assert.Equal(new Color(0, 1, 0, 0.3f), overlay.color);
+        Assert.Equal("Overlay 3", overlay.sprite.name);
+        Assert.Equal(0.6f, Find<Image>("Karaoke Gradient").color.a);
+        Assert.Equal(new Color(0, 0, 1), Find<TMP_Text>("Next Next Lyric Ghost").color);
+        Assert.Equal(new Color(1, 1, 0), Find<TMP_Text>("Karaoke Song Name").color);
+
+        File.Delete(folder + "/background.txt");
+        File.Copy(folder + "/cover.jpg", folder + "/background.jpg");
+        menu.ApplyCustomization();
+        Step();
+        Assert.Equal(8, ((Texture2D)background.texture).width);
+        Assert.False(Find<UnityEngine.Video.VideoPlayer>("Background Video").isPlaying);
+        File.Delete(folder + "/customization.cbg");
+        menu.ApplyCustomization();
+        Assert.Equal("Overlay 1", overlay.sprite.name);
+        Assert.Equal(Color.white, Find<TMP_Text>("Next Next Lyric Ghost").color);
     }
 
     private string StartWithABrokenSong()
@@ -263,18 +296,22 @@ public class DesktopTests : EngineTest
     {
         MakeSong("Ana", "Luna", Color.white);
         string folder = MakeSong("Beto", "Sol", Color.white, 2, TwoLines);
+        Directory.Move(MakeSong("Carla", "Mar", Color.white), SongsFolder + "/Carla - Mar (copia)");
         Desktop();
+        SongButton misnamed = Buttons().Single(b => Get<TMP_Text>(b, "songNameDisplay").text == "Mar");
+        Assert.Equal(SongButton.SongState.Error, misnamed.CurrentState);
+        Assert.True(Get<GameObject>(misnamed, "warningIcon").activeSelf);
         Jukebox jukebox = Jukebox.current;
         int sol = jukebox.GetSongIndexByName("Sol");
         Assert.Equal("Beto", jukebox.GetSongByName("Sol").data.artistName);
-        Assert.Null(jukebox.GetSongByName("Mar"));
+        Assert.Null(jukebox.GetSongByName("Río"));
         Assert.Equal(sol, jukebox.GetSongIndexByName("Sol de Beto", "Beto y Ana"));
         Assert.Equal(-1, jukebox.GetSongIndexByName("Sol", "Ana"));
         Assert.Equal(sol, jukebox.GetSongIndexByBasicData(new SongBasicData { songName = "Sol", artistName = "Beto", albumName = "Álbum Sol" }));
         Assert.Equal(-1, jukebox.GetSongIndexByBasicData(new SongBasicData { songName = "Sol", artistName = "Beto", albumName = "Otro" }));
         Assert.Equal(sol, jukebox.GetSongIndexFromVoiceCommand("Sol de Beto"));
         jukebox.ResetRandomSongs();
-        Assert.Equal(new[] { 0, 1 }, new[] { jukebox.GetRandomSongIndex(), jukebox.GetRandomSongIndex() }.OrderBy(i => i));
+        Assert.Equal(new[] { 0, 1, 2 }, new[] { jukebox.GetRandomSongIndex(), jukebox.GetRandomSongIndex(), jukebox.GetRandomSongIndex() }.OrderBy(i => i));
         Assert.Contains(jukebox.GetRandomSong(), jukebox.availableSongs);
         Assert.Equal("Beto, Coro", jukebox.availableSongs[sol].GetArtists());
         Assert.Equal("Ana", new Song { data = new SongData("Luna", "", "", "Ana", 1, "", "", "", 1) }.GetArtists());
