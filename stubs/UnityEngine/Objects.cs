@@ -86,7 +86,7 @@ namespace UnityEngine
                 if (!required.m_Type0.IsAbstract && GetComponent(required.m_Type0) is null) AddComponent(required.m_Type0);
             }
             Component component = (Component)Activator.CreateInstance(type, true);
-            Serialization.FillDefaults(component);
+            Serialization.FillDefaults(component, true);
             Attach(component);
             if (activeInHierarchy && Engine.loadingScene is null) Engine.Activate(component);
             return component;

@@ -34,8 +34,8 @@ namespace UnityEngine
             ? RuntimeHelpers.GetUninitializedObject(t)
             : Activator.CreateInstance(t, true);
 
-        /// <summary>Arrays and lists empty, strings "", UnityEvents and [Serializable] classes new, as Unity leaves them.</summary>
-        internal static void FillDefaults(object target, int depth = 0)
+        /// <summary>Arrays and lists empty, UnityEvents and [Serializable] classes new, and for components strings "", as Unity leaves them.</summary>
+        internal static void FillDefaults(object target, bool strings, int depth = 0)
         {
             if (depth > 7) return;
             foreach (FieldInfo f in Fields(target.GetType()))
@@ -44,7 +44,7 @@ namespace UnityEngine
                 object value = f.GetValue(target);
                 if (value is null)
                 {
-                    if (t == typeof(string)) value = "";
+                    if (t == typeof(string) && strings) value = "";
                     else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
                     else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
                     else if (IsPlainSerializable(t)) value = New(t);
@@ -53,11 +53,11 @@ namespace UnityEngine
                 }
                 if (value is IList list && !t.IsArray)
                 {
-                    foreach (object item in list) if (item is not null && IsPlainSerializable(item.GetType())) FillDefaults(item, depth + 1);
+                    foreach (object item in list) if (item is not null && IsPlainSerializable(item.GetType())) FillDefaults(item, strings, depth + 1);
                 }
                 else if (IsPlainSerializable(t) && !(value is UnityEventBase))
                 {
-                    FillDefaults(value, depth + 1);
+                    FillDefaults(value, strings, depth + 1);
                     if (t.IsValueType) f.SetValue(target, value);
                 }
             }
@@ -184,7 +184,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             object result = JsonConvert.DeserializeObject(json, typeof(T), Serialization.json) ?? (typeof(T).IsValueType ? Activator.CreateInstance(typeof(T)) : null);
-            if (result is not null) Serialization.FillDefaults(result);
+            if (result is not null) Serialization.FillDefaults(result, false);
             return (T)result;
         }
 
