@@ -166,9 +166,8 @@ namespace UnityEngine
             foreach (Component c in source.components.Where(c => c is not Transform))
             {
                 Component newComponent = (Component)Activator.CreateInstance(c.GetType(), true);
-                newComponent.owner = copy;
                 if (newComponent is Behaviour behaviour) behaviour.isEnabled = ((Behaviour)c).isEnabled;
-                copy.components.Add(newComponent);
+                copy.Attach(newComponent);
                 map[c] = newComponent;
             }
             foreach (Transform child in source.transform.children)
