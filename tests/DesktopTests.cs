@@ -8,8 +8,6 @@ using Xunit;
 
 public class DesktopTests : EngineTest
 {
-    private const string TwoLines = "{\"lyrics\":[{\"lyric\":\"Uno\",\"showAt\":0.5,\"hideAt\":1.2},{\"lyric\":\"Dos (eco)\",\"showAt\":1.2,\"hideAt\":1.9}]}";
-
     private static SongButton[] Buttons() => Object.FindObjectsOfType<SongButton>();
 
     private static string[] Names(SongButton[] buttons) => buttons.Select(b => Get<TMP_Text>(b, "songNameDisplay").text).OrderBy(n => n).ToArray();

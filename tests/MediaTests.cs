@@ -7,8 +7,6 @@ using Xunit;
 
 public class MediaTests : EngineTest
 {
-    private const string TwoLines = "{\"lyrics\":[{\"lyric\":\"Uno\",\"showAt\":0.5,\"hideAt\":1.2},{\"lyric\":\"Dos (eco)\",\"showAt\":1.2,\"hideAt\":1.9}]}";
-
     private static (Song song, string error) Load(string folder)
     {
         (Song, string) result = default;
