@@ -413,6 +413,7 @@ public class Jukebox : MonoBehaviour
 
     IEnumerator _getSongFromPath(string path, System.Action<Song, string> callback, bool fullLoad)
     {
+        canIterateSongs = true;
         Song tmpSong = new Song();
 
         tmpSong.mainPath = path;

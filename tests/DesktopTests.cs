@@ -178,6 +178,26 @@ public class DesktopTests : EngineTest
     }
 
     [Fact]
+    public void ASongWithoutCoverFailsAloneAndTheOthersStillLoadAndSing()
+    {
+        MakeSong("Banda Sol", "Verano", Color.white);
+        MainMenu menu = Desktop();
+        // Luna and Gris come after the background song's random draw, so the draw falls on Verano.
+        MakeSong("Ana Torres", "Luna", Color.white, 3, TwoLines);
+        File.Delete(MakeSong("Sin Portada", "Gris", Color.white) + "/cover.jpg");
+        Jukebox.current.RefreshAvailableSongs();
+        Until(() => Buttons().Length == 3 && Buttons().All(b => b.CurrentState == SongButton.SongState.Loaded));
+        menu.StartGame();
+        Type("Gris");
+        Until(() => Buttons().Single(b => Get<TMP_Text>(b, "songNameDisplay").text == "Gris").CurrentState == SongButton.SongState.Error);
+        Type("Luna");
+        Until(() => Text("Info Song Name") == "Luna");
+        Type("Cantar con Artista");
+        Until(() => Text("Current Lyric") == "Uno");
+        Assert.Equal(2, Buttons().Count(b => b.CurrentState == SongButton.SongState.Loaded));
+    }
+
+    [Fact]
     public void ASongWithoutLyricsIsSungWithEmptyLyrics()
     {
         MakeSong("Ana", "Luna", Color.white);

@@ -138,7 +138,7 @@ namespace UnityEngine.Windows.Speech
 
         internal abstract string Match(string phrase);
 
-        /// <summary>Raises every running recognizer that holds the phrase (any case); false when none does.</summary>
+        /// <summary>Raises every running recognizer that holds the phrase (any case), logging what its handlers throw; false when none does.</summary>
         internal static bool Hear(string phrase)
         {
             bool heard = false;
@@ -147,7 +147,14 @@ namespace UnityEngine.Windows.Speech
                 string keyword = recognizer.Match(phrase);
                 if (keyword is null) continue;
                 heard = true;
-                recognizer.OnPhraseRecognized?.Invoke(new PhraseRecognizedEventArgs(keyword, ConfidenceLevel.High));
+                try
+                {
+                    recognizer.OnPhraseRecognized?.Invoke(new PhraseRecognizedEventArgs(keyword, ConfidenceLevel.High));
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             return heard;
         }
