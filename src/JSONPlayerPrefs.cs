@@ -25,14 +25,19 @@ public static class JSONPlayerPrefs
 
     private static string FilePath => Application.persistentDataPath + "/PlayerPrefs.json";
 
-    private static Preference Find(string key)
+    private static Preferences Loaded()
     {
         if (preferences == null)
         {
             preferences = File.Exists(FilePath) ? JsonUtility.FromJson<Preferences>(File.ReadAllText(FilePath)) : new Preferences();
         }
 
-        return preferences.values.Find(p => p.key == key);
+        return preferences;
+    }
+
+    private static Preference Find(string key)
+    {
+        return Loaded().values.Find(p => p.key == key);
     }
 
     public static string GetString(string key, string defaultValue = "")
@@ -67,7 +72,6 @@ public static class JSONPlayerPrefs
 
     public static void Save()
     {
-        Find(string.Empty);
-        File.WriteAllText(FilePath, JsonUtility.ToJson(preferences, true));
+        File.WriteAllText(FilePath, JsonUtility.ToJson(Loaded(), true));
     }
 }

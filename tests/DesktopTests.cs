@@ -288,9 +288,8 @@ public class DesktopTests : EngineTest
     {
         Scenes.manualControl = true;
         File.WriteAllText(Application.persistentDataPath + "/lyrics.json", "{\"lyrics\":[{\"lyric\":\"Uno\"},{\"lyric\":\"Dos\"}]}");
-        LyricsSync sync = null;
         MainMenu menu = Sing();
-        sync = Object.FindObjectsOfType<LyricsSync>()[0];
+        LyricsSync sync = Object.FindObjectsOfType<LyricsSync>()[0];
         sync._load();
         Step(10);
         Type("Space");

@@ -1,13 +1,9 @@
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class ProfilesTests : EngineTest
 {
-    private static void ForgetLoadedPreferences() =>
-        typeof(JSONPlayerPrefs).GetField("preferences", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-
     [Fact]
     public void JSONPlayerPrefsReadsBackWhatWasSaved()
     {
@@ -16,7 +12,7 @@ public class ProfilesTests : EngineTest
         JSONPlayerPrefs.SetString("SongsFolder", "/canciones");
         JSONPlayerPrefs.Save();
         JSONPlayerPrefs.SetString("Unsaved", "x");
-        ForgetLoadedPreferences();
+        SetStatic(typeof(JSONPlayerPrefs), "preferences", null);
 
         Assert.Equal("/canciones", JSONPlayerPrefs.GetString("SongsFolder"));
         Assert.True(JSONPlayerPrefs.GetBool("RemoteInit"));

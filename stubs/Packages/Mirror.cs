@@ -105,7 +105,8 @@ namespace Mirror.Discovery
     public class NetworkDiscovery : MonoBehaviour
     {
         private static readonly long runServerId = System.Random.Shared.NextInt64(1, long.MaxValue);
-        private static readonly byte[] request = Encoding.UTF8.GetBytes("karaoke-discovery?");
+        private const string Request = "karaoke-discovery?";
+        private static readonly byte[] request = Encoding.UTF8.GetBytes(Request);
 
         /// <summary>Where discovery requests go, and where the host answers them.</summary>
         public string discoveryAddress = "127.0.0.1";
@@ -133,7 +134,7 @@ namespace Mirror.Discovery
                     try
                     {
                         UdpReceiveResult received = await answering.ReceiveAsync();
-                        if (Encoding.UTF8.GetString(received.Buffer) != "karaoke-discovery?") continue;
+                        if (Encoding.UTF8.GetString(received.Buffer) != Request) continue;
                         ServerResponse answer = new()
                         {
                             serverId = runServerId,

@@ -257,7 +257,13 @@ namespace UnityEngine
                 loadingScene = null;
             }
             SceneManagement.SceneManager.activeName = name;
-            foreach (GameObject go in objects.Skip(first).ToList())
+            Activate(objects.Skip(first));
+        }
+
+        /// <summary>Wakes and enables the components of objects new to the scene, as Unity does.</summary>
+        internal static void Activate(IEnumerable<GameObject> newObjects)
+        {
+            foreach (GameObject go in newObjects.ToList())
             {
                 foreach (Component component in go.components.ToList()) Activate(component);
             }

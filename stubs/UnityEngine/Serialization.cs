@@ -148,13 +148,7 @@ namespace UnityEngine
             {
                 Engine.loadingScene = loading;
             }
-            if (loading is null && clone.activeInHierarchy)
-            {
-                foreach (GameObject go in clone.Subtree().ToList())
-                {
-                    foreach (Component c in go.components.ToList()) Engine.Activate(c);
-                }
-            }
+            if (loading is null && clone.activeInHierarchy) Engine.Activate(clone.Subtree());
             return (T)map[original];
         }
 
