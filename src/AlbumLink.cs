@@ -460,7 +460,7 @@ public class Jukebox : MonoBehaviour
                 {
                     tmpSong.cover = tmpCover.texture;
                     tmpSong.averageColor = MainMenu.current.AverageColorFromTexture(tmpSong.cover, 1);
-                    cachedCovers.Add(tmpSong.data.albumName, tmpSong.cover);
+                    cachedCovers[tmpSong.data.albumName] = tmpSong.cover;
                 }
                 else
                 {
@@ -649,7 +649,7 @@ public class Jukebox : MonoBehaviour
                         availableSongs[songIndex].cover = tmpCover.texture;
                         yield return null;
                         availableSongs[songIndex].averageColor = MainMenu.current.AverageColorFromTexture(availableSongs[songIndex].cover, 1);
-                        cachedCovers.Add(availableSongs[songIndex].data.albumName, availableSongs[songIndex].cover);
+                        cachedCovers[availableSongs[songIndex].data.albumName] = availableSongs[songIndex].cover;
                     }
                     else
                     {

@@ -20,6 +20,8 @@ public class CharacterWobble : MonoBehaviour {
         vertices = mesh.vertices;
 
         for (int i = 0; i < textMesh.textInfo.characterCount; i++) {
+            // Invisible characters have no quad of their own.
+            if (!textMesh.textInfo.characterInfo[i].isVisible) continue;
 
             Vector3 offset = Wobble(Time.time + i);
 

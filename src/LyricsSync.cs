@@ -41,7 +41,7 @@ public class LyricsSync : MonoBehaviour
     {
         if (!mainMenu.manualControl) return;
 
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.Space) && currentLyric <= lyricsHolder.lyrics.Count)
         {
             if (currentLyric == 0)
             {
@@ -50,7 +50,7 @@ public class LyricsSync : MonoBehaviour
             else
             {
                 lyricsHolder.lyrics[currentLyric - 1].hideAt = mainMenu.GetCurrentSongTime();
-                lyricsHolder.lyrics[currentLyric].showAt = mainMenu.GetCurrentSongTime();
+                if (currentLyric < lyricsHolder.lyrics.Count) lyricsHolder.lyrics[currentLyric].showAt = mainMenu.GetCurrentSongTime();
             }
 
             currentLyric++;

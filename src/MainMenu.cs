@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Mirror;
 using TMPro;
@@ -184,11 +185,12 @@ public class MainMenu : MonoBehaviour
 
         songsFolder = JSONPlayerPrefs.GetString("SongsFolder", "");
 
-        if (string.IsNullOrEmpty(songsFolder))
+        while (string.IsNullOrEmpty(songsFolder))
         {
-            songsFolder = SFB.StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false)[0];
+            songsFolder = SFB.StandaloneFileBrowser.OpenFolderPanel("Selecciona un lugar para guardar y cargar canciones", string.Empty, false).FirstOrDefault();
             JSONPlayerPrefs.SetString("SongsFolder", songsFolder);
             JSONPlayerPrefs.Save();
+            yield return null;
         }
 
         if (!ProfilesManager.LoadProfiles())
@@ -483,9 +485,15 @@ public class MainMenu : MonoBehaviour
         chann = playbackAudioSource.clip.channels;
         samp = playbackAudioSource.clip.samples;
 
+        error = null;
         new Thread(saveMicroThread).Start();
 
         yield return new WaitUntil(() => { return savingPlayback == false; });
+
+        if (error != null)
+        {
+            ToastNotification.Show("No se pudo guardar la grabación", ToastNotification.NotificationType.Error);
+        }
 
         StopMicrophonePlayback();
         savingPlaybackWarn.SetActive(false);

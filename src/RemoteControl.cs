@@ -158,17 +158,18 @@ public class RemoteControl : MonoBehaviour
             return;
         }
 
-        bool profileCreated = ProfilesManager.CreateProfile(0, createAccountUsernameField.text, createAccountPasswordField.text, createAccountEmailField.text);
+        string password = UserProfile.HashPassword(createAccountUsernameField.text, createAccountPasswordField.text, createAccountEmailField.text);
+        bool profileCreated = ProfilesManager.CreateProfile(0, createAccountUsernameField.text, password, createAccountEmailField.text);
 
         if (profileCreated)
         {
-            currentActiveProfile = ProfilesManager.GetUserProfileIndex(createAccountUsernameField.text, createAccountPasswordField.text, createAccountEmailField.text);
+            currentActiveProfile = ProfilesManager.GetUserProfileIndex(createAccountUsernameField.text, password, createAccountEmailField.text);
             
             ProfilesManager.SaveProfiles();
 
             JSONPlayerPrefs.SetBool("RemoteInit", true);
 
-            SetLatestProfile(createAccountUsernameField.text, createAccountPasswordField.text, createAccountEmailField.text);
+            SetLatestProfile(createAccountUsernameField.text, password, createAccountEmailField.text);
             
             EnterMainMenu();
         }
@@ -232,8 +233,8 @@ public class RemoteControl : MonoBehaviour
     private void DisableAllCanvasGroups()
     {
         CanvasGroup mainMenuCanvasGroup = mainMenuAnimator.GetComponent<CanvasGroup>();
-        CanvasGroup serversListCanvasGroup = mainMenuAnimator.GetComponent<CanvasGroup>();
-        CanvasGroup serverAccessCanvasGroup = mainMenuAnimator.GetComponent<CanvasGroup>();
+        CanvasGroup serversListCanvasGroup = serversListAnimator.GetComponent<CanvasGroup>();
+        CanvasGroup serverAccessCanvasGroup = serverAccessAnimator.GetComponent<CanvasGroup>();
             
         mainMenuCanvasGroup.alpha = 0;
         mainMenuCanvasGroup.interactable = false;

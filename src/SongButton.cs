@@ -51,9 +51,9 @@ public class SongButton : MonoBehaviour, ISelectHandler
         }
 
         // Unity stops coroutines when the object is disabled, so a button left in Loading restarts
-        // its load here. Without this it would stay in Loading forever.
+        // its load here (button 0 in the block above). Without this it would stay in Loading forever.
         if (state == SongState.Idle && Jukebox.current.IsResumeLoadCandidate(currentSong)) LoadSong();
-        if (state == SongState.Loading) LoadSong();
+        else if (state == SongState.Loading && CurrentSong != 0) StartCoroutine(_loadSong(false));
     }
 
     public bool CheckIfVisible()
@@ -108,7 +108,7 @@ public class SongButton : MonoBehaviour, ISelectHandler
 
         // Selecting a song other than the fully loaded one starts a full load that leaves this
         // button's visuals alone. Selection is set in its callback.
-        if(Jukebox.currentFullyLoadedSong.mainPath != Jukebox.current.GetSongByIndex(currentSong).mainPath)
+        if(Jukebox.currentFullyLoadedSong?.mainPath != Jukebox.current.GetSongByIndex(currentSong).mainPath)
         {
             StartCoroutine(_loadSong(true, true));
         }

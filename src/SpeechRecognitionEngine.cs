@@ -55,6 +55,12 @@ public class SpeechRecognitionEngine : MonoBehaviour
         StopRecognitionEngine();
     }
 
+    private void OnDestroy()
+    {
+        StopRecognitionEngine();
+        recognizer?.Dispose();
+    }
+
     public void AddWordToList(string word)
     {
         // Duplicate words are ignored. New words take effect only after the next

@@ -28,7 +28,7 @@ public class UserProfile
         this.password = password;
         this.email = email;
         
-        uniqueID = $"#{UnityEngine.Random.Range(0, 9)}{UnityEngine.Random.Range(0, 9)}{UnityEngine.Random.Range(0, 9)}{UnityEngine.Random.Range(0, 9)}";
+        uniqueID = $"#{UnityEngine.Random.Range(0, 10)}{UnityEngine.Random.Range(0, 10)}{UnityEngine.Random.Range(0, 10)}{UnityEngine.Random.Range(0, 10)}";
         level = 0;
         score = 0;
         playTime = 0;
@@ -36,5 +36,14 @@ public class UserProfile
         this.creationDate = new IxsatecDate().GetFromDateTime(DateTime.Now);
         playlists = new List<Playlist>();
         favoriteSongs = new List<SongBasicData>();
+    }
+
+    /// <summary>
+    /// What a profile keeps instead of its password: a PBKDF2 (SHA-256) hash in hex, salted with the username and email.
+    /// </summary>
+    public static string HashPassword(string username, string password, string email)
+    {
+        byte[] salt = System.Text.Encoding.UTF8.GetBytes(username + "\n" + email);
+        return Convert.ToHexString(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, salt, 600000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32));
     }
 }

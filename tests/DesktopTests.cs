@@ -46,6 +46,9 @@ public class DesktopTests : EngineTest
     public void TheFirstStartAsksForTheSongsFolderAndLaterStartsReuseIt()
     {
         StandIn.LoadScene("Karaoke");
+        Step(2);
+        Assert.Contains("Selecciona un lugar para guardar y cargar canciones:", Printed());
+        // The dialog was closed without a folder, so it asks again.
         StandIn.TypeLine(SongsFolder);
         Step(2);
         Assert.Contains("Selecciona un lugar para guardar y cargar canciones:", Printed());
@@ -180,11 +183,14 @@ public class DesktopTests : EngineTest
     [Fact]
     public void ASongWithoutCoverFailsAloneAndTheOthersStillLoadAndSing()
     {
-        MakeSong("Banda Sol", "Verano", Color.white);
-        MainMenu menu = Desktop();
-        // Luna and Gris come after the background song's random draw, so the draw falls on Verano.
-        MakeSong("Ana Torres", "Luna", Color.white, 3, TwoLines);
         File.Delete(MakeSong("Sin Portada", "Gris", Color.white) + "/cover.jpg");
+        JSONPlayerPrefs.SetString("SongsFolder", SongsFolder);
+        StandIn.LoadScene("Karaoke");
+        MainMenu menu = MainMenu.current;
+        // Verano and Luna come after the background song's random draw, so the draw falls on Gris and fails.
+        Until(() => Buttons().Length == 1 && Buttons()[0].CurrentState == SongButton.SongState.Loaded);
+        MakeSong("Banda Sol", "Verano", Color.white);
+        MakeSong("Ana Torres", "Luna", Color.white, 3, TwoLines);
         Jukebox.current.RefreshAvailableSongs();
         Until(() => Buttons().Length == 3 && Buttons().All(b => b.CurrentState == SongButton.SongState.Loaded));
         menu.StartGame();
@@ -225,6 +231,14 @@ public class DesktopTests : EngineTest
         Assert.Equal(new[] { "Sol" }, Names(Buttons()));
         Type("Search Bar=");
         Assert.Equal(2, Buttons().Length);
+        // A search that hides a button while it loads: shown again, it finishes its load.
+        MakeSong("Caro", "Mar", Color.white);
+        Jukebox.current.RefreshAvailableSongs();
+        Until(() => Buttons().Any(b => b.CurrentSong == 2 && b.CurrentState == SongButton.SongState.Loading));
+        Jukebox.current.SearchSong("Ningun");
+        Step();
+        Jukebox.current.SearchSong("");
+        Until(() => Buttons().Count(b => b.CurrentState == SongButton.SongState.Loaded) == 3);
         Type("Buscar Canción");
         Assert.Equal("Search Bar", EventSystem.current.currentSelectedGameObject.name);
         Assert.Contains("Search Bar: typing", Printed());

@@ -35,6 +35,16 @@ public class MediaTests : EngineTest
         Assert.Equal(22050, song.song.frequency);
         Assert.Equal(new[] { "Uno", "Dos (eco)" }, song.lyrics.lyrics.Select(l => l.lyric));
         Assert.Same(song.lyrics, song.vocalsLyrics);
+
+        // A cover load and a full load of one album at once: both finish, and later cover loads still run.
+        Texture2D cover = null, later = null;
+        SetStatic(typeof(Jukebox), "cachedCovers", new Dictionary<string, Texture2D>());
+        Jukebox.current.GetSongCover(Jukebox.current.GetSongIndexByName("Luna"), c => cover = c);
+        Step();
+        Assert.NotNull(Load(folder).song);
+        Until(() => cover != null);
+        Jukebox.current.GetSongCover(Jukebox.current.GetSongIndexByName("Sol"), c => later = c);
+        Until(() => later != null);
     }
 
     [Fact]
@@ -69,5 +79,13 @@ public class MediaTests : EngineTest
         AudioClip decoded = ((DownloadHandlerAudioClip)request.downloadHandler).audioClip;
         Assert.InRange(decoded.length, recording.length, recording.length + 0.1f);
         Assert.False(Shown("Saving Recording"));
+
+        // A recording that can't be written is told, not shown as saved.
+        Directory.Delete(Path.GetDirectoryName(saved), true);
+        File.WriteAllText(Path.GetDirectoryName(saved), "");
+        Type("Cantar con Artista");
+        Until(() => Find<AudioSource>("Recording Playback").isPlaying);
+        menu.SaveMicrophonePlayback();
+        UntilPrinted("Toast Text: \"No se pudo guardar la grabación\"", true);
     }
 }

@@ -91,6 +91,8 @@ public class RemoteTests : EngineTest
         string greeting = Text("Greeting");
         Assert.Matches("^¡Hola, ana<color=#AA80FF>#[0-9]{4}</color>!$", greeting);
         Assert.Contains("ana@correo.com", File.ReadAllText(ProfilesManager.profilesSaveDataPath));
+        Assert.DoesNotContain("clave", File.ReadAllText(ProfilesManager.profilesSaveDataPath));
+        Assert.DoesNotContain("clave", File.ReadAllText(Application.persistentDataPath + "/PlayerPrefs.json"));
 
         Restart();
         StandIn.LoadScene("Remote");

@@ -85,6 +85,7 @@ public class UiTests : EngineTest
     public void WobblesMoveEachCharacterOrVertexByAtMostOne()
     {
         StandIn.LoadScene("Splash");
+        Find<TMP_Text>("Title").text = "Kara oke";
         Step(3);
         foreach (string name in new[] { "Title", "Subtitle" })
         {
@@ -92,11 +93,13 @@ public class UiTests : EngineTest
             Vector3[] moved = text.mesh.vertices;
             text.ForceMeshUpdate();
             Vector3[] offsets = moved.Zip(text.mesh.vertices, (m, b) => m - b).ToArray();
-            Assert.Equal(text.text.Length * 4, offsets.Length);
+            Assert.Equal(text.text.Count(c => c != ' ') * 4, offsets.Length);
             Assert.All(offsets, o => Assert.True(System.Math.Abs(o.x) <= 1 && System.Math.Abs(o.y) <= 1 && o.z == 0));
             bool perCharacter = Enumerable.Range(0, offsets.Length).All(i => System.Math.Abs(offsets[i].x - offsets[i / 4 * 4].x) < 1e-4);
             Assert.Equal(name == "Title", perCharacter);
             Assert.NotEqual(offsets[0], offsets[4]);
+            // The space has no quad: the sixth character's quad (the fifth) moves by its own wobble alone.
+            if (name == "Title") Assert.Equal(Mathf.Sin((Time.time + 5) * 3.3f), offsets[16].x, 3);
         }
     }
 

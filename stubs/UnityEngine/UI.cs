@@ -195,6 +195,7 @@ namespace TMPro
     public struct TMP_CharacterInfo
     {
         public int vertexIndex;
+        public bool isVisible;
     }
 
     public class TMP_TextInfo
@@ -221,22 +222,24 @@ namespace TMPro
         public TMP_TextInfo textInfo { get; } = new();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 
-        /// <summary>Rebuilds the mesh: one quad of four vertices a character, each glyph 10 units wide.</summary>
+        /// <summary>
+        /// Rebuilds the mesh: one quad of four vertices a visible character, each glyph 10 units wide. A white-space
+        /// character is invisible and has no quad: its vertexIndex is where the next quad starts.
+        /// </summary>
         public void ForceMeshUpdate()
         {
             int count = text.Length;
-            Vector3[] vertices = new Vector3[count * 4];
+            List<Vector3> vertices = new();
             textInfo.characterCount = count;
             textInfo.characterInfo = new TMP_CharacterInfo[count];
             for (int i = 0; i < count; i++)
             {
-                textInfo.characterInfo[i].vertexIndex = i * 4;
-                vertices[i * 4] = new Vector3(i * 10, 0);
-                vertices[i * 4 + 1] = new Vector3(i * 10, 10);
-                vertices[i * 4 + 2] = new Vector3(i * 10 + 10, 10);
-                vertices[i * 4 + 3] = new Vector3(i * 10 + 10, 0);
+                textInfo.characterInfo[i].vertexIndex = vertices.Count;
+                textInfo.characterInfo[i].isVisible = !char.IsWhiteSpace(text[i]);
+                if (!textInfo.characterInfo[i].isVisible) continue;
+                vertices.AddRange(new[] { new Vector3(i * 10, 0), new Vector3(i * 10, 10), new Vector3(i * 10 + 10, 10), new Vector3(i * 10 + 10, 0) });
             }
-            mesh.vertices = vertices;
+            mesh.vertices = vertices.ToArray();
         }
     }
 
