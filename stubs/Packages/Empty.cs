@@ -1,4 +1,4 @@
-// Stand-ins for the LeotiaSDK and Rensavel.GestorDeArchivos namespaces: AlbumLink.cs names them and calls
+// Stand-ins for the LeotiaSDK and Rensavel.GestorDeArchivos namespaces: Jukebox.cs names them and calls
 // nothing from them, so each holds one empty type only so that the namespace exists.
 namespace LeotiaSDK
 {
