@@ -443,10 +443,10 @@ public class Jukebox : MonoBehaviour
             yield break;
         }
 
-        Texture2D cover1 = GetCachedCover(tmpSong.data.albumName);
-        if (cover1 != null)
+        Texture2D cachedCover = GetCachedCover(tmpSong.data.albumName);
+        if (cachedCover != null)
         {
-            tmpSong.cover = cover1;
+            tmpSong.cover = cachedCover;
             yield return new WaitForEndOfFrame();
             tmpSong.averageColor = MainMenu.current.AverageColorFromTexture(tmpSong.cover, 1);
         }
@@ -571,10 +571,10 @@ public class Jukebox : MonoBehaviour
     public void PerformSongVisibilityCheck()
     {
         if (songVisibilityCoroutine is not null) StopCoroutine(songVisibilityCoroutine);
-        songVisibilityCoroutine = StartCoroutine(cx());
+        songVisibilityCoroutine = StartCoroutine(_performSongVisibilityCheck());
     }
 
-    IEnumerator cx()
+    IEnumerator _performSongVisibilityCheck()
     {
         bool foundOneVisible = false;
 
@@ -622,9 +622,9 @@ public class Jukebox : MonoBehaviour
 
     public void GetSongCover(int songIndex, System.Action<Texture2D> callback)
     {
-        StartCoroutine(wishiwasherbutitis());
+        StartCoroutine(_loadCover());
 
-        IEnumerator wishiwasherbutitis()
+        IEnumerator _loadCover()
         {
             // Stack a bunch of requests for loading covers and run each of them one at a time.
             // It'll be faster than running them all in parallel since wouldn't need to be reading from more than one location in our hard drive.

@@ -753,16 +753,16 @@ public class MainMenu : MonoBehaviour
 
     public void ApplyCustomization()
     {
-        string customizationFile = Jukebox.currentFullyLoadedSong.mainPath;
+        string songFolder = Jukebox.currentFullyLoadedSong.mainPath;
 
-        if (File.Exists(customizationFile + "/customization.cbg"))
+        if (File.Exists(songFolder + "/customization.cbg"))
         {
             CustomBackground decoded = null;
 
             // Read the file
             try
             {
-                decoded = JsonUtility.FromJson<CustomBackground>(File.ReadAllText(customizationFile + "/customization.cbg"));
+                decoded = JsonUtility.FromJson<CustomBackground>(File.ReadAllText(songFolder + "/customization.cbg"));
             }
             catch
             {
@@ -771,27 +771,27 @@ public class MainMenu : MonoBehaviour
 
             // Background (image or video)
             // You can give VIDEOS, JPGS or providing a 'background.txt' that will load a video url.
-            if (File.Exists(customizationFile + "/background.txt"))
+            if (File.Exists(songFolder + "/background.txt"))
             {
                 backgroundVideoPlayer.Stop();
 
-                backgroundVideoPlayer.url = File.ReadAllText(customizationFile + "/background.txt");
+                backgroundVideoPlayer.url = File.ReadAllText(songFolder + "/background.txt");
                 backgroundDisplay.texture = backgroundRenderTexture;
                 backgroundVideoPlayer.Play();
             }
-            else if (File.Exists(customizationFile + "/background.mp4"))
+            else if (File.Exists(songFolder + "/background.mp4"))
             {
                 backgroundVideoPlayer.Stop();
 
-                backgroundVideoPlayer.url = customizationFile + "/background.mp4";
+                backgroundVideoPlayer.url = songFolder + "/background.mp4";
                 backgroundDisplay.texture = backgroundRenderTexture;
                 backgroundVideoPlayer.Play();
             }
-            else if (File.Exists(customizationFile + "/background.jpg"))
+            else if (File.Exists(songFolder + "/background.jpg"))
             {
                 backgroundVideoPlayer.Stop();
 
-                LoadTextureFromPath(customizationFile + "/background.jpg", (tex) =>
+                LoadTextureFromPath(songFolder + "/background.jpg", (tex) =>
                 {
                     backgroundDisplay.texture = tex;
                 });

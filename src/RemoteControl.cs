@@ -90,7 +90,7 @@ public class RemoteControl : MonoBehaviour
         logInBackButton.SetActive(!firstBoot);
         logInLocalProfilesButton.SetActive(!firstBoot);
 
-        StartCoroutine(db());
+        StartCoroutine(_refreshLocalProfilesButton());
 
         currentMenu = "LogIn";
     }
@@ -249,7 +249,7 @@ public class RemoteControl : MonoBehaviour
         serverAccessCanvasGroup.blocksRaycasts = false;
     }
 
-    private IEnumerator db()
+    private IEnumerator _refreshLocalProfilesButton()
     {
         logInLocalProfilesButton.SetActive(false);
         yield return null;

@@ -237,9 +237,9 @@ public class SongButton : MonoBehaviour, ISelectHandler
         // Returns when there is no texture, so repeated calls do nothing.
         if (!coverDisplay || coverDisplay.texture == null) return;
 
-        StartCoroutine(coroutine());
+        StartCoroutine(_disposeCover());
 
-        IEnumerator coroutine()
+        IEnumerator _disposeCover()
         {
             coverDisplay.texture = null;
             // The soft mask stays off until the end of the frame in which the texture is cleared.
