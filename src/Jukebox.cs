@@ -160,7 +160,6 @@ public class Jukebox : MonoBehaviour
 
         for (int i = 0; i < availableSongs.Count; i++)
         {
-            tmpSong = null;
             tmpSong = availableSongs[i];
 
             if (data.songName == tmpSong.data.songName && data.artistName == tmpSong.data.artistName && data.albumName == tmpSong.data.albumName)
